@@ -270,7 +270,7 @@ namespace LicenceTool.Engine.Macro
             }
 
             // Keeps letters, digits and spaces so the name can be used as a folder name.
-            return Regex.Replace(strName, @"[^A-za-z0-9 ]", string.Empty);
+            return Regex.Replace(strName, @"[^A-Za-z0-9 ]", string.Empty);
         }
     }
 }
