@@ -50,7 +50,7 @@ namespace LicenceTool.Engine.Tests
         [Fact]
         public void ScanFindsProductWithItsLicencesAndTokenAndDropsUnlicensedInstall()
         {
-            MachineRefEntity machine = Run(AsyncExchange.StartLocalScan(Path.Combine(_root, "pf"), Path.Combine(_root, "pd"), Path.Combine(_root, "ud"), "Co", null)).LocalMachine;
+            MachineRefEntity machine = RunScan();
 
             ProductRefEntity product = Assert.Single(machine.Products);
             Assert.Equal(MachineID.Local.ID, machine.MachineID);
@@ -111,7 +111,7 @@ namespace LicenceTool.Engine.Tests
         [Fact]
         public void LicenceCheckRequestCarriesAllLicenceIDsAndVersion()
         {
-            MachineRefEntity machine = Run(AsyncExchange.StartLocalScan(Path.Combine(_root, "pf"), Path.Combine(_root, "pd"), Path.Combine(_root, "ud"), "Co", null)).LocalMachine;
+            MachineRefEntity machine = RunScan();
 
             var request = Assert.Single(ScanOperation.MakeLicenseCheckCommands(machine));
 
@@ -119,6 +119,11 @@ namespace LicenceTool.Engine.Tests
             Assert.Equal("JN1", request.ProductCode);
             Assert.Equal(new[] { FullID.ToString(), TrialID.ToString() }.OrderBy(id => id), request.LicenseIDs.OrderBy(id => id));
             Assert.Equal(machine.Products[0].Version, request.CurrentVersion);
+        }
+
+        private MachineRefEntity RunScan()
+        {
+            return Run(AsyncExchange.StartLocalScan(Path.Combine(_root, "pf"), Path.Combine(_root, "pd"), Path.Combine(_root, "ud"), "Co", null)).LocalMachine;
         }
 
         private MachineRefEntity RunStore()
