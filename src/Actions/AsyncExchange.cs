@@ -360,13 +360,13 @@ namespace LicenceTool.Engine.Actions
                             ExecutionToken token = ExecutionToken.FromFile(itr.Name);
                             if (token != null)
                             {
-                                TokenRefEntity licenseRef = new TokenRefEntity()
+                                TokenRefEntity tokenRef = new TokenRefEntity()
                                 {
                                     TokenID = token.ID,
                                     Name = token.ToString(),
                                     Path = itr.Name
                                 };
-                                product.Tokens.Add(licenseRef);
+                                product.Tokens.Add(tokenRef);
                             }
                         }
                     }

@@ -147,13 +147,13 @@ namespace LicenceTool.Engine.Macro
                         {
                             // A found token moves TokenPath to the folder it was actually in.
                             product.TokenPath = Path.GetDirectoryName(itr.Name);
-                            TokenRefEntity licenseRef = new TokenRefEntity()
+                            TokenRefEntity tokenRef = new TokenRefEntity()
                             {
                                 TokenID = token.ID,
                                 Name = token.ToString(),
                                 Path = itr.Name
                             };
-                            product.Tokens.Add(licenseRef);
+                            product.Tokens.Add(tokenRef);
                         }
                     }
                 }
