@@ -232,9 +232,9 @@ namespace LicenceTool.Engine.Macro
             return strFilename;
         }
 
-        private static string MakeProductDataPath(string programFilesDirectory, string companyName, ProductRefEntity productRef)
+        private static string MakeProductDataPath(string programDataDirectory, string companyName, ProductRefEntity productRef)
         {
-            return programFilesDirectory + "\\" + companyName + "\\" + productRef.Name;
+            return programDataDirectory + "\\" + companyName + "\\" + productRef.Name;
         }
 
         private static string MakeUserDataPath(string userDataDirectory, string companyName, ProductRefEntity productRef)
