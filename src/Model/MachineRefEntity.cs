@@ -16,16 +16,16 @@ namespace LicenceTool.Engine.Model
 		private string _machineId;
 		public IList<ProductRefEntity> Products
 		{
-			get { return _programs; }
+			get { return _products; }
 		}
-		private readonly IList<ProductRefEntity> _programs;
+		private readonly IList<ProductRefEntity> _products;
 
 		/// <summary>
 		/// Products starts empty and has no setter, so callers add to it rather than replace it.
 		/// </summary>
 		public MachineRefEntity()
 		{
-			_programs = new List<ProductRefEntity>();
+			_products = new List<ProductRefEntity>();
 		}
 	}
 }
