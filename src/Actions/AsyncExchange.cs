@@ -95,7 +95,7 @@ namespace LicenceTool.Engine.Actions
             monitor.SetMessageTemplate("Starting task");
 
             // read stored machine reference data, application should check to ensure that the clone machine is already listed ...
-            using (StreamReader sr = new StreamReader(MakeMachineDirectory(monitor.Parameter.LocalDirectory)))
+            using (StreamReader sr = new StreamReader(MakeMachineDataFilePath(monitor.Parameter.LocalDirectory)))
             {
                 rootMachineRef = JSON.DecodeFrom<MachineRefEntity>(sr);
             }
@@ -114,7 +114,7 @@ namespace LicenceTool.Engine.Actions
         {
         }
 
-        private string MakeMachineDirectory(string directoryTarget)
+        private string MakeMachineDataFilePath(string directoryTarget)
         {
             return Path.Combine(directoryTarget, MachineID.Local.ID) + Path.DirectorySeparatorChar + "Data.json";
         }
@@ -237,7 +237,7 @@ namespace LicenceTool.Engine.Actions
             if (machineRef != null)
             {
                 // Existing Data.json for this machine is overwritten.
-                using (StreamWriter sw = new StreamWriter(MakeMachineDirectory(monitor.Parameter.LocalDirectory, machineRef)))
+                using (StreamWriter sw = new StreamWriter(MakeMachineDataFilePath(monitor.Parameter.LocalDirectory, machineRef)))
                 {
                     JSON.EncodeToFormated<MachineRefEntity>(machineRef, sw, saveOptions);
                 }
@@ -257,7 +257,7 @@ namespace LicenceTool.Engine.Actions
         /// <summary>
         /// Creates the machine folder first so the writer does not fail on a missing directory.
         /// </summary>
-        private string MakeMachineDirectory(string directoryTarget, MachineRefEntity machineRef)
+        private string MakeMachineDataFilePath(string directoryTarget, MachineRefEntity machineRef)
         {
             string strDirectory = Path.Combine(directoryTarget, machineRef.MachineID);
             Directory.CreateDirectory(strDirectory);
