@@ -138,7 +138,7 @@ namespace LicenceTool.Engine.Actions
                 {
                     // Existing tokens are deleted before copying, so afterwards the folder holds
                     // only stored valid tokens.
-                    CleanStoredTokens(product.TokenPath);
+                    CleanLocalTokens(product.TokenPath);
 
                     // read all the tokens in the stored directory, and find valid ones
                     string strSuspected = localDirectory + "\\" + machineRef.MachineID + "\\" + product.Code;
@@ -167,7 +167,7 @@ namespace LicenceTool.Engine.Actions
         /// <summary>
         /// Failures are swallowed, so any files that could not be deleted stay in place.
         /// </summary>
-        private void CleanStoredTokens(string tokenPathDest)
+        private void CleanLocalTokens(string tokenPathDest)
         {
             // simply remove the tokens that already exist and replace with the ones we have
             try
