@@ -141,10 +141,10 @@ namespace LicenceTool.Engine.Actions
                     CleanLocalTokens(product.TokenPath);
 
                     // read all the tokens in the stored directory, and find valid ones
-                    string strSuspected = localDirectory + "\\" + machineRef.MachineID + "\\" + product.Code;
+                    string strStoredTokenDirectory = localDirectory + "\\" + machineRef.MachineID + "\\" + product.Code;
                     try
                     {
-                        foreach (var itr in dirIterator.Execute(strSuspected, DirectoryIterator.FileType.File, @"*.token", false))
+                        foreach (var itr in dirIterator.Execute(strStoredTokenDirectory, DirectoryIterator.FileType.File, @"*.token", false))
                         {
                             ExecutionToken token = ExecutionToken.FromFile(itr.Name);
                             // Invalid stored tokens are not copied; if none are valid the product
@@ -352,10 +352,10 @@ namespace LicenceTool.Engine.Actions
 
                 if (!string.IsNullOrWhiteSpace(product.Code))
                 {
-                    string strSuspected = localDirectory + "\\" + machineRef.MachineID + "\\" + product.Code;
+                    string strStoredTokenDirectory = localDirectory + "\\" + machineRef.MachineID + "\\" + product.Code;
                     try
                     {
-                        foreach (var itr in dirIterator.Execute(strSuspected, DirectoryIterator.FileType.File, @"*.token", false))
+                        foreach (var itr in dirIterator.Execute(strStoredTokenDirectory, DirectoryIterator.FileType.File, @"*.token", false))
                         {
                             ExecutionToken token = ExecutionToken.FromFile(itr.Name);
                             if (token != null)
