@@ -292,7 +292,7 @@ namespace LicenceTool.Engine.Actions
 
             monitor.SetMessageTemplate("Starting task");
 
-            machines = ScanMachine(monitor, monitor.Parameter.LocalDirectory);
+            machines = ScanMachines(monitor, monitor.Parameter.LocalDirectory);
 
             foreach (MachineRefEntity machineRef in machines)
             {
@@ -310,7 +310,7 @@ namespace LicenceTool.Engine.Actions
         {
         }
 
-        private List<MachineRefEntity> ScanMachine(IMonitor monitor, string directoryToScan)
+        private List<MachineRefEntity> ScanMachines(IMonitor monitor, string directoryToScan)
         {
             List<MachineRefEntity> machines = new List<MachineRefEntity>();
             var dirIterator = new DirectoryIterator();
